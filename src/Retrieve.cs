@@ -1,0 +1,59 @@
+using System;
+using System.Data.OracleClient;
+
+namespace rallemex
+{
+	public class Retrieve
+	{
+		public Retrieve()
+		{
+		}
+
+		public string Notify(string nodeAddress, string dataflow, string userid, NodeDocument[] documents)
+		{
+			string sReturn = string.Empty;
+
+			string type = dataflow;
+			string name = "N/A";
+
+			int startindex = 0;
+			int length = 0;
+			int startpos = 0;
+
+			startindex = dataflow.LastIndexOf("/");
+			if(startindex != -1)
+			{
+				startindex = startindex + 1;
+				sReturn = dataflow.Substring(startindex);
+			}
+			else if(dataflow == "test")
+				sReturn = "Test"; 
+			else
+				sReturn = "Other"; 
+
+
+			rallemex.MapTransaction transclient = new MapTransaction();
+			string sTransId = string.Empty;
+
+			sTransId = transclient.Add("",
+										nodeAddress,
+										dataflow,
+										"Notify",
+										sReturn,
+										userid,
+										"0",
+										documents);
+			return sTransId;
+		}
+
+		public string Download(string transid, NodeDocument[] documents)
+		{
+			string sReturn = string.Empty;
+			string sSql = string.Empty;
+
+			sReturn = "Under Construction";
+			return sReturn;
+		}
+	}
+
+}
