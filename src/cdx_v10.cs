@@ -172,9 +172,12 @@ namespace rallemex {
             xmlRtn = obj.Download(transactionId, documents);
 
             // Attachments added to the response context go back as DIME records next to the SOAP
-            // reply.
+            // reply. The file is AllFacilityList.xml of the outdir folder, as Database saves to it.
             SoapContext ctx = HttpSoapContext.ResponseContext;
-            DimeAttachment attachment = new DimeAttachment("text/xml", TypeFormatEnum.MediaType, "d:\\xml\\AllFacilityList.xml");
+            string outdir = ConfigurationSettings.AppSettings["outdir"];
+            if(outdir == null)
+              outdir = "d:/xml";
+            DimeAttachment attachment = new DimeAttachment("text/xml", TypeFormatEnum.MediaType, outdir.Trim() + "/AllFacilityList.xml");
             ctx.Attachments.Add(attachment);
           }
           else  {

@@ -14,8 +14,8 @@ namespace rallemex
 	/// </summary>
 	[System.Web.Services.WebServiceAttribute(Namespace="http://node.agency.example/rallemex/test_v10.wsdl", Description="Lakeland Environmental Information Exchange Network Node Test Strap")]
 	[System.Web.Services.WebServiceBindingAttribute(Name="NetworkNodeBinding", Namespace="http://www.ExchangeNetwork.net/schema/v0.9/cdx.wsdl")]
-	[System.Web.Services.Protocols.SoapRpcServiceAttribute()]
-	[System.Xml.Serialization.SoapInclude(typeof(rallemex.cdxDocument))]
+	[System.Web.Services.Protocols.SoapRpcServiceAttribute(RoutingStyle=SoapServiceRoutingStyle.RequestElement)]
+	[System.Xml.Serialization.SoapInclude(typeof(cdxDocument))]
 	public class test_v10 : System.Web.Services.WebService
 	{
 		private System.ComponentModel.IContainer components = null;

@@ -18,10 +18,17 @@ namespace rallemex.net.epacdxnode.naas {
     public class cdxSecurityWse : Microsoft.Web.Services.WebServicesClientProtocol {
         
         /// <summary>
-        /// The endpoint is fixed here; set Url on the instance to reach another server.
+        /// The endpoint comes from the app setting rallemex.net.epacdxnode.naas.cdxSecurity where one
+        /// is set, else it is the fixed address; set Url on the instance to reach another server.
         /// </summary>
         public cdxSecurityWse() {
-            this.Url = "https://naas.epacdxnode.net/xml/auth.wsdl";
+            string urlSetting = System.Configuration.ConfigurationSettings.AppSettings["rallemex.net.epacdxnode.naas.cdxSecurity"];
+            if ((urlSetting != null)) {
+                this.Url = urlSetting;
+            }
+            else {
+                this.Url = "https://naas.epacdxnode.net/xml/auth.wsdl";
+            }
         }
         
         /// <summary>
@@ -121,7 +128,13 @@ namespace rallemex.net.epacdxnode.naas {
     public class cdxSecurity : System.Web.Services.Protocols.SoapHttpClientProtocol {
 
         public cdxSecurity() {
-            this.Url = "https://naas.epacdxnode.net/xml/auth.wsdl";
+            string urlSetting = System.Configuration.ConfigurationSettings.AppSettings["rallemex.net.epacdxnode.naas.cdxSecurity"];
+            if ((urlSetting != null)) {
+                this.Url = urlSetting;
+            }
+            else {
+                this.Url = "https://naas.epacdxnode.net/xml/auth.wsdl";
+            }
         }
         
         [System.Web.Services.Protocols.SoapRpcMethodAttribute("", RequestNamespace="http://neien.org/schema/cdxSecurity.xsd", ResponseNamespace="http://neien.org/schema/cdxSecurity.xsd")]

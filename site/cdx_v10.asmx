@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="rallemex.cdx_v10" %>
