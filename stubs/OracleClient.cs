@@ -83,16 +83,12 @@ namespace System.Data.OracleClient
 
 	public sealed class OracleParameter
 	{
-		public OracleParameter(string name, OracleType type)
+		internal readonly string ParameterName;
+
+		internal OracleParameter(string name)
 		{
 			ParameterName = name;
-			OracleType = type;
-			Direction = ParameterDirection.Input;
 		}
-
-		public string ParameterName { get; set; }
-
-		public OracleType OracleType { get; set; }
 
 		public ParameterDirection Direction { get; set; }
 
@@ -103,7 +99,7 @@ namespace System.Data.OracleClient
 	{
 		public OracleParameter Add(string name, OracleType type)
 		{
-			OracleParameter parameter = new OracleParameter(name, type);
+			OracleParameter parameter = new OracleParameter(name);
 			Add(parameter);
 			return parameter;
 		}
