@@ -128,13 +128,15 @@ namespace rallemex
 			try
 			{
 				///create a filestream object
-				FileStream outstream = new FileStream(filename,FileMode.Create);
-				///create an xmlTextWriter object in unicode format
-				XmlTextWriter xml_stream = new XmlTextWriter(outstream,Encoding.Unicode);
-				///write out the dataset to the Xml persistent media
-				dataset.WriteXml(xml_stream);
-				///close the XmlTextWriter object
-				xml_stream.Close();
+				using(FileStream outstream = new FileStream(filename,FileMode.Create))
+				{
+					///create an xmlTextWriter object in unicode format
+					XmlTextWriter xml_stream = new XmlTextWriter(outstream,Encoding.Unicode);
+					///write out the dataset to the Xml persistent media
+					dataset.WriteXml(xml_stream);
+					///close the XmlTextWriter object
+					xml_stream.Close();
+				}
 				bResult = true;
 			}
 			catch(Exception oe)

@@ -106,7 +106,9 @@ namespace rallemex
 						sBind = sFac.Trim();
 						break;
 					case "GetFacilityByChangeDate":
-						sQuery = "SELECT * FROM TEMPO.V_FRS_FACILITYINFO";
+						sQuery = "SELECT * FROM TEMPO.V_FRS_FACILITYINFO ";
+						sQuery = sQuery + "WHERE CHANGEDATE >= :pValue";
+						sBind = sParm2.Trim();
 						break;
 					default:
 						break;
@@ -177,7 +179,8 @@ namespace rallemex
 			{
 				if(dr != null)
 					dr.Close();
-				tconn.Close();
+				if(tconn != null)
+					tconn.Close();
 			}
 
 			return sResult;

@@ -34,8 +34,9 @@ namespace rallemex
 
 			try
 			{
-				if(token == "DEBUG-TOKEN-PLACEHOLDER")
-				{ // Provide temporary debug thru
+				string sDebugToken = ConfigurationSettings.AppSettings["debugtoken"];
+				if(sDebugToken != null && token == sDebugToken)
+				{ // Provide temporary debug thru, where the settings name a debug token
 					sUserId = "demoagent";
 					bResult = true;
 				}
@@ -67,9 +68,11 @@ namespace rallemex
 			{
 				if(userid == "demoagent")
 				{
-					if(credentials == "PASSWORD_PLACEHOLDER")
-						sToken = "DEBUG-TOKEN-PLACEHOLDER";
-				
+					string sPassword = ConfigurationSettings.AppSettings["demopassword"];
+					if(sPassword != null && credentials == sPassword)
+						sToken = ConfigurationSettings.AppSettings["debugtoken"];
+					else
+						throw new Exception("Unknown user id or wrong password");
 				}
 				else
 					sToken = cdxServiceClient.CentralAuth(userid, credentials, 

@@ -92,16 +92,27 @@ namespace rallemex {
 
             Send delivery = new Send();
             xmlRtn = delivery.Submit(dataflow, userId, documents);
+
+            // The payload is kept in the outdir folder as <transaction id>.xml, where Download finds it.
+            string outdir = ConfigurationSettings.AppSettings["outdir"];
+            if(outdir == null)
+              outdir = "d:/xml";
+            StreamWriter writer = new StreamWriter(outdir.Trim() + "/" + xmlRtn + ".xml");
+            writer.Write(payload);
+            writer.Close();
           }
           else {
             XmlQualifiedName faultCode = new XmlQualifiedName("TokenExpired");
             throw new SoapException("Token Expired", faultCode);
           }
         }
+        catch(SoapException)  {
+          throw;
+        }
         catch(Exception e)  {
-          // Every exception is rewrapped here, including the UnknownMethod and TokenExpired faults
-          // above, so the client sees the Server fault code with the original message. The other
-          // token-checked methods work the same way, except Query.
+          // Any other exception is rewrapped here, so the client sees the Server fault code with the
+          // original message, while the UnknownMethod and TokenExpired faults above keep their codes.
+          // The other token-checked methods work the same way, except Query.
           throw new SoapException(e.Message, SoapException.ServerFaultCode);
         }
         return xmlRtn;
@@ -129,6 +140,9 @@ namespace rallemex {
             throw new SoapException("Token Expired", faultCode);
           }
         }
+        catch(SoapException)  {
+          throw;
+        }
         catch(Exception e)  {
           throw new SoapException(e.Message, SoapException.ServerFaultCode);
         }    
@@ -154,6 +168,9 @@ namespace rallemex {
             throw new SoapException("Token Expired", faultCode);
           }
         }
+        catch(SoapException)  {
+          throw;
+        }
         catch(Exception e)  {
           throw new SoapException(e.Message, SoapException.ServerFaultCode); 
         }
@@ -172,18 +189,26 @@ namespace rallemex {
             xmlRtn = obj.Download(transactionId, documents);
 
             // Attachments added to the response context go back as DIME records next to the SOAP
-            // reply. The file is AllFacilityList.xml of the outdir folder, as Database saves to it.
+            // reply. The file is <transaction id>.xml of the outdir folder, as Submit saves to it.
             SoapContext ctx = HttpSoapContext.ResponseContext;
             string outdir = ConfigurationSettings.AppSettings["outdir"];
             if(outdir == null)
               outdir = "d:/xml";
-            DimeAttachment attachment = new DimeAttachment("text/xml", TypeFormatEnum.MediaType, outdir.Trim() + "/AllFacilityList.xml");
+            string file = outdir.Trim() + "/" + Path.GetFileName(transactionId) + ".xml";
+            if (!File.Exists(file)) {
+              XmlQualifiedName faultCode = new XmlQualifiedName("TransactId");
+              throw new SoapException("Invalid Transaction Id", faultCode);
+            }
+            DimeAttachment attachment = new DimeAttachment("text/xml", TypeFormatEnum.MediaType, file);
             ctx.Attachments.Add(attachment);
           }
           else  {
             XmlQualifiedName faultCode = new XmlQualifiedName("TokenExpired");
             throw new SoapException("Token Expired", faultCode);
           }
+        }
+        catch(SoapException)  {
+          throw;
         }
         catch(Exception e)  {
           throw new SoapException(e.Message, SoapException.ServerFaultCode);
@@ -246,6 +271,10 @@ namespace rallemex {
             throw new SoapException("Token Expired", faultCode);
           }  
         }
+        catch(SoapException)
+        {
+          throw;
+        }
         catch(Exception e)
         {
           throw new SoapException(e.Message, SoapException.ServerFaultCode);
@@ -272,6 +301,10 @@ namespace rallemex {
             XmlQualifiedName faultCode = new XmlQualifiedName("TokenExpired");
             throw new SoapException("Token Expired", faultCode);
           } 
+        }
+        catch(SoapException)
+        {
+          throw;
         }
         catch(Exception e)
         {
@@ -316,6 +349,10 @@ namespace rallemex {
             XmlQualifiedName faultCode = new XmlQualifiedName("TokenExpired");
             throw new SoapException("Token Not Valid or Expired", faultCode); 
           }
+        }
+        catch(SoapException)
+        {
+          throw;
         }
         catch(Exception e)
         {

@@ -59,7 +59,7 @@ namespace rallemex
 				
 			try
 			{
-				if (authorize("DEBUG-TOKEN-PLACEHOLDER", ref userid ) )
+				if (authorize(System.Configuration.ConfigurationSettings.AppSettings["debugtoken"], ref userid ) )
 				{
 					string[] sParams = new string[2];
 					sParams[0] = param1;
@@ -84,7 +84,7 @@ namespace rallemex
 		{
 			string connection = System.Configuration.ConfigurationSettings.AppSettings["dsn"];
 			MapFRS frsclient = new MapFRS();
-			string message = frsclient.TestConnection(ConnectString);
+			string message = frsclient.TestConnection(connection);
 			return message;
 		}
 

@@ -77,12 +77,12 @@ public class CdxTests
 	[InlineData("GetFacilityByName", 1, "name")]
 	[InlineData("GetFacilityByLocalityName", 1, "town")]
 	[InlineData("GetFacilityByStateId", 0, "state")]
-	[InlineData("GetFacilityByChangeDate", 0, "")]
+	[InlineData("GetFacilityByChangeDate", 1, "2026-06-01")]
 	public void QueryReturnsLogsAndSavesTheFacilities(string request, int index, string column)
 	{
 		string tag = Tag();
-		Sql("INSERT INTO TEMPO.V_FRS_FACILITYINFO VALUES ('id" + tag + "', 'name" + tag + "', 'town" + tag + "', 'state" + tag + "'),"
-			+ " ('other" + tag + "', 'mill" + tag + "', 'elsewhere', 'XX')");
+		Sql("INSERT INTO TEMPO.V_FRS_FACILITYINFO VALUES ('id" + tag + "', 'name" + tag + "', 'town" + tag + "', 'state" + tag + "', '2026-12-01'),"
+			+ " ('other" + tag + "', 'mill" + tag + "', 'elsewhere', 'XX', '2026-01-01')");
 		string[] parameters = { "", tag };
 		parameters[index] = column + tag;
 
@@ -93,7 +93,7 @@ public class CdxTests
 		facilities.LoadXml(result["results"].InnerText);
 		Assert.Equal("FacilitySiteList", facilities.DocumentElement.Name);
 		Assert.Contains("name" + tag, facilities.SelectNodes("//FacilitySiteDetails/FACILITYSITENAME").Cast<XmlNode>().Select(n => n.InnerText));
-		Assert.Equal(request != "GetFacilityByChangeDate", facilities.SelectSingleNode("//FACILITYSITENAME[.='mill" + tag + "']") == null);
+		Assert.Null(facilities.SelectSingleNode("//FACILITYSITENAME[.='mill" + tag + "']"));
 		string id = Sql("SELECT NODE_TRANS_ID FROM NODE_TRANSACTION WHERE NODE_TRANS_PARAM = '" + string.Join(",", parameters) + "'");
 		Assert.Equal("QUERY|XML|" + request + "|" + string.Join(",", parameters) + "|demoagent|3", Transaction(id));
 		string saved = Path.Combine(Root, "site", "xml", "FacilitySiteList_" + request.Substring(11) + "_" + id + ".xml");
@@ -115,8 +115,8 @@ public class CdxTests
 	[Fact]
 	public void WrongPasswordIsAnUnknownUser()
 	{
-		Fault fault = Assert.Throws<Fault>(() => SignIn("nodeuser", "wrong"));
-		Assert.Equal("UnknownUser", fault.Code);
+		Assert.Equal("UnknownUser", Assert.Throws<Fault>(() => SignIn("nodeuser", "wrong")).Code);
+		Assert.Equal("UnknownUser", Assert.Throws<Fault>(() => SignIn("demoagent", "wrong")).Code);
 	}
 
 	[Fact]
@@ -176,13 +176,13 @@ public class CdxTests
 	}
 
 	[Fact]
-	public void DownloadSendsTheFileAsTheSecondDimeRecord()
+	public void DownloadSendsTheSubmittedDocumentAsTheSecondDimeRecord()
 	{
 		byte[] file = Encoding.UTF8.GetBytes("<FacilitySiteList>" + Tag() + "</FacilitySiteList>");
-		File.WriteAllBytes(Path.Combine(Root, "site", "xml", "AllFacilityList.xml"), file);
+		string id = Submit(file);
 
 		Tuple<string, byte[]> reply = Post(node.CdxUrl, "http://node.example/rallemex/Download", "text/xml; charset=utf-8",
-			Encoding.UTF8.GetBytes(Envelope(V10, "Download", new[] { S("securityToken", Demo()), S("transactionId", "1"), S("dataflow", "FRS") })));
+			Encoding.UTF8.GetBytes(Envelope(V10, "Download", new[] { S("securityToken", Demo()), S("transactionId", id), S("dataflow", "FRS") })));
 
 		Assert.Equal("application/dime", reply.Item1);
 		byte[] message = reply.Item2;

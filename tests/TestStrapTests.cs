@@ -17,7 +17,7 @@ public class TestStrapTests
 	public void QueryReturnsTheFacilities()
 	{
 		string tag = Tag();
-		Sql("INSERT INTO TEMPO.V_FRS_FACILITYINFO VALUES ('s" + tag + "', 'Works " + tag + "', 'Lakeland', 'st" + tag + "')");
+		Sql("INSERT INTO TEMPO.V_FRS_FACILITYINFO VALUES ('s" + tag + "', 'Works " + tag + "', 'Lakeland', 'st" + tag + "', '2026-12-01')");
 
 		string xml = node.Test(V09, "Query", S("request", "GetFacilityByStateId"), "<rowId xsi:type=\"xsd:int\">0</rowId>",
 			"<maxRows xsi:type=\"xsd:int\">0</maxRows>", S("param1", "st" + tag), S("param2", ""));
@@ -26,14 +26,14 @@ public class TestStrapTests
 	}
 
 	[Fact]
-	public void SQLTestReadsFacility2299OrTellsTheError()
+	public void SQLTestReadsFacility2299OfTheConfiguredDatabase()
 	{
 		string name = "Station " + Tag();
 		Sql("DELETE FROM TEMPO.V_FRS_FACILITYINFO WHERE STATEFACILITYIDENTIFIER = '2299';"
-			+ " INSERT INTO TEMPO.V_FRS_FACILITYINFO VALUES ('2299', '" + name + "', 'Lakeland', 'MN')");
+			+ " INSERT INTO TEMPO.V_FRS_FACILITYINFO VALUES ('2299', '" + name + "', 'Lakeland', 'MN', '2026-12-01')");
 
 		Assert.Equal(name, node.Test(Cdx, "SQLTest", S("ConnectString", "")));
-		Assert.Contains("open", node.Test(Cdx, "SQLTest", S("ConnectString", "Data Source=NO_SUCH_DB;User ID=NOBODY;Password=x")));
+		Assert.Equal(name, node.Test(Cdx, "SQLTest", S("ConnectString", "Data Source=NO_SUCH_DB;User ID=NOBODY;Password=x")));
 	}
 
 	[Fact]
