@@ -97,9 +97,7 @@ namespace rallemex {
             string outdir = ConfigurationSettings.AppSettings["outdir"];
             if(outdir == null)
               outdir = "d:/xml";
-            StreamWriter writer = new StreamWriter(outdir.Trim() + "/" + xmlRtn + ".xml");
-            writer.Write(payload);
-            writer.Close();
+            File.WriteAllText(outdir.Trim() + "/" + xmlRtn + ".xml", payload);
           }
           else {
             XmlQualifiedName faultCode = new XmlQualifiedName("TokenExpired");
