@@ -103,22 +103,22 @@ namespace rallemex
 		{
 			string result = string.Empty;
 
-			string filename;
+			string outdir;
 
-			string [] zSubj = new string[6];
-			zSubj[0] = schema.Trim();
-			zSubj[1] = "_";
-			zSubj[2] = logic.Substring(11).Trim();
-			zSubj[3] = "_";
-			zSubj[4] = transid.Trim();
-			zSubj[5] = ".xml";
-			result = zSubj[0] + zSubj[1] + zSubj[2] + zSubj[3] + zSubj[4] + zSubj[5];
+			string [] nameParts = new string[6];
+			nameParts[0] = schema.Trim();
+			nameParts[1] = "_";
+			nameParts[2] = logic.Substring(11).Trim();
+			nameParts[3] = "_";
+			nameParts[4] = transid.Trim();
+			nameParts[5] = ".xml";
+			result = nameParts[0] + nameParts[1] + nameParts[2] + nameParts[3] + nameParts[4] + nameParts[5];
 
-			filename = ConfigurationSettings.AppSettings["outdir"];
-			if(filename == null)
-				filename = "d:/xml";
+			outdir = ConfigurationSettings.AppSettings["outdir"];
+			if(outdir == null)
+				outdir = "d:/xml";
 
-			result = filename.Trim() + "/" + result;
+			result = outdir.Trim() + "/" + result;
 			return result;
 		}
 

@@ -11,7 +11,7 @@ namespace rallemex
 
 		public string Notify(string nodeAddress, string dataflow, string userid, NodeDocument[] documents)
 		{
-			string sReturn = string.Empty;
+			string sFlowName = string.Empty;
 
 			string type = dataflow;
 			string name = "N/A";
@@ -24,12 +24,12 @@ namespace rallemex
 			if(startindex != -1)
 			{
 				startindex = startindex + 1;
-				sReturn = dataflow.Substring(startindex);
+				sFlowName = dataflow.Substring(startindex);
 			}
 			else if(dataflow == "test")
-				sReturn = "Test"; 
+				sFlowName = "Test"; 
 			else
-				sReturn = "Other"; 
+				sFlowName = "Other"; 
 
 
 			rallemex.MapTransaction transclient = new MapTransaction();
@@ -39,7 +39,7 @@ namespace rallemex
 										nodeAddress,
 										dataflow,
 										"Notify",
-										sReturn,
+										sFlowName,
 										userid,
 										"0",
 										documents);
