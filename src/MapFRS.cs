@@ -52,7 +52,7 @@ namespace rallemex
 			}
 			finally
 			{
-				if(oraconn.State.ToString() == "Open")
+				if(oraconn.State == ConnectionState.Open)
 					oraconn.Close();
 
 			}

@@ -89,7 +89,7 @@ namespace rallemex
 			}
 			finally
 			{
-				if(ora.State.ToString() == "Open")
+				if(ora.State == ConnectionState.Open)
 					ora.Close();
 			}
 			return sResult;
@@ -169,7 +169,7 @@ namespace rallemex
 			}
 			finally
 			{
-				if(ora.State.ToString() == "Open")
+				if(ora.State == ConnectionState.Open)
 					ora.Close();
 			}
 			return transid;
