@@ -66,8 +66,6 @@ namespace rallemex
 		{
 			string sReturn = "0";
 
-			MapFRS frsclient = new MapFRS();
-			
 			return sReturn;
 		}
 
@@ -141,8 +139,7 @@ namespace rallemex
 			}
 			catch(Exception oe)
 			{
-				string mymessage = oe.Message;
-				Console.WriteLine(mymessage);
+				Console.WriteLine(oe.Message);
 				bResult = false;
 			}
 			return bResult;

@@ -18,7 +18,6 @@ namespace rallemex
 			try
 			{
 
-				string sReturn = string.Empty;
 				string sFac = string.Empty;
 				string sTable = string.Empty;
 				string sWhere = string.Empty;

@@ -161,7 +161,7 @@ namespace rallemex
 				orasql.Parameters.Add("parameters", OracleType.VarChar).Value = parameters.Trim();
 				orasql.Parameters.Add("userid", OracleType.VarChar).Value = userid.Trim();
 				orasql.Parameters.Add("statusid", OracleType.VarChar).Value = statusid.Trim();
-				int rows = orasql.ExecuteNonQuery();
+				orasql.ExecuteNonQuery();
 			}
 			catch(OracleException oe)
 			{

@@ -13,12 +13,7 @@ namespace rallemex
 		{
 			string sFlowName = string.Empty;
 
-			string type = dataflow;
-			string name = "N/A";
-
 			int startindex = 0;
-			int length = 0;
-			int startpos = 0;
 
 			startindex = dataflow.LastIndexOf("/");
 			if(startindex != -1)
@@ -49,7 +44,6 @@ namespace rallemex
 		public string Download(string transid, NodeDocument[] documents)
 		{
 			string sReturn = string.Empty;
-			string sSql = string.Empty;
 
 			sReturn = "Under Construction";
 			return sReturn;

@@ -153,7 +153,6 @@ namespace rallemex {
       public string Notify(string securityToken, string nodeAddress, string dataflow, NodeDocument[] documents)
       {
         string xmlRtn = string.Empty;
-        string fromNodeAddress = string.Empty;
         string userId = string.Empty;
 
         try  {
