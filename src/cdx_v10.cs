@@ -93,11 +93,8 @@ namespace rallemex {
             Send delivery = new Send();
             xmlRtn = delivery.Submit(dataflow, userId, documents);
 
-            // The payload is kept in the outdir folder as <transaction id>.xml, where Download finds it.
-            string outdir = ConfigurationSettings.AppSettings["outdir"];
-            if(outdir == null)
-              outdir = "d:/xml";
-            File.WriteAllText(outdir.Trim() + "/" + xmlRtn + ".xml", payload);
+            // The payload is kept in the transaction's document file, where Download finds it.
+            File.WriteAllText(DocumentFile(xmlRtn), payload);
           }
           else {
             XmlQualifiedName faultCode = new XmlQualifiedName("TokenExpired");
@@ -186,12 +183,9 @@ namespace rallemex {
             xmlRtn = obj.Download(transactionId, documents);
 
             // Attachments added to the response context go back as DIME records next to the SOAP
-            // reply. The file is <transaction id>.xml of the outdir folder, as Submit saves to it.
+            // reply. The file is the transaction's document file, as Submit saves to it.
             SoapContext ctx = HttpSoapContext.ResponseContext;
-            string outdir = ConfigurationSettings.AppSettings["outdir"];
-            if(outdir == null)
-              outdir = "d:/xml";
-            string file = outdir.Trim() + "/" + Path.GetFileName(transactionId) + ".xml";
+            string file = DocumentFile(transactionId);
             if (!File.Exists(file)) {
               XmlQualifiedName faultCode = new XmlQualifiedName("TransactId");
               throw new SoapException("Invalid Transaction Id", faultCode);
@@ -357,6 +351,18 @@ namespace rallemex {
         }
         
         return rtnList;
+      }
+
+      /// <summary>
+      /// The file where Submit keeps a transaction's document and Download finds it:
+      /// the transaction id with .xml, in the outdir folder; the id is kept to a file name inside that folder.
+      /// </summary>
+      private string DocumentFile(string transactionId)
+      {
+        string outdir = ConfigurationSettings.AppSettings["outdir"];
+        if(outdir == null)
+          outdir = "d:/xml";
+        return outdir.Trim() + "/" + Path.GetFileName(transactionId) + ".xml";
       }
 
       /// <summary>
